@@ -1,0 +1,15 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Configuration;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using Microsoft.VisualBasic.ApplicationServices;
+
+namespace XMLValue.My
+{
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "18.0.0.0"), CompilerGenerated()]
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    internal sealed partial class MySettings : ApplicationSettingsBase
+    {
+    }
+}

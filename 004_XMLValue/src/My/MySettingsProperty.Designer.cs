@@ -1,0 +1,23 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel.Design;
+using System.Diagnostics;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+
+namespace XMLValue.My
+{
+    [DebuggerNonUserCode()]
+    [HideModuleName()]
+    [StandardModule]
+    internal sealed class MySettingsProperty
+    {
+        [HelpKeyword("My.Settings")]
+        internal static MySettings Settings
+        {
+            get
+            {
+                return MySettings.Default;
+            }
+        }
+    }
+}
