@@ -5,6 +5,7 @@ using System;
 using Microsoft.VisualBasic;
 using System.Linq;
 using Microsoft.VisualBasic.CompilerServices;
+using Globals = CustomSensors.Globals;
 
 namespace XMLValue
 {

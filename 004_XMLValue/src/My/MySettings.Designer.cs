@@ -11,5 +11,14 @@ namespace XMLValue.My
     [EditorBrowsable(EditorBrowsableState.Advanced)]
     internal sealed partial class MySettings : ApplicationSettingsBase
     {
+        private static MySettings defaultInstance = (MySettings)Synchronized(new MySettings());
+
+        public static MySettings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
     }
 }
