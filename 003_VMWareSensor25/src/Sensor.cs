@@ -67,7 +67,7 @@ namespace VMWareSensor25
         private static String[] types = {  "usage",  "totalReadLatency",  "totalWriteLatency",
                                           "write", "read",  "usage",
                                           "active", "consumed", "power",
-                                          "usage", "received", "transmitted","swapused","vmmemctrl"};
+                                          "usage", "received", "transmitted","swapused","vmmemctl"};
 
         /// <summary>
         /// Entry point method to the sensor program.
@@ -118,6 +118,8 @@ namespace VMWareSensor25
                 }
                 else if (_option.Equals("-h"))
                 {
+                    if (string.IsNullOrEmpty(_moid))
+                        _moid = service.getHostMOID();
                     service.printEntityCounters(VMWare.VimService.ManagedEntityType.HostSystem.ToString(), true);
                 }
                 else if (_option.Equals("-m="))
@@ -276,19 +278,19 @@ namespace VMWareSensor25
                 for (int i = 0; i < entities.Count; i++)
                 {
                      entity = (VMWare.VimService.ManagedObjectReference)((object[])entities[i])[0];
-                     // With a MOID given, only the matching entity is queried. With -h no MOID is
-                     // set, so the first host returned gets processed.
+                     // Only the entity with the given MOID is queried; with -h and no MOID that is
+                     // the host that getHostMOID returned.
                      if (_moid != null && _moid.Length > 0 && _moid != entity.Value)
                          continue;
 
                     DateTime t = _service.CurrentTime(_svcRef);
-                    // The window covers the last 20 seconds of server time, which matches the
-                    // 20-second real-time interval id used below. The -i= value is not used here.
-                    DateTime t2 = t.Subtract(new TimeSpan(0, 0, 20));
+                    // The window covers the last -i= seconds of server time (default 20), which
+                    // matches the interval id used below.
+                    DateTime t2 = t.Subtract(new TimeSpan(0, 0, _interval));
 
                     LogMessageToFile("PrintEntityCounters_retrievedServerTime");
 
-                    int intervalId = 20;
+                    int intervalId = _interval;
 
                     VMWare.VimService.PerfMetricId[] pmis =  _service.QueryAvailablePerfMetric(
                                                               svcRef, entity, t2, false,
@@ -307,10 +309,8 @@ namespace VMWareSensor25
 
                         VMWare.VimService.PerfQuerySpec[] qSpecs = new VMWare.VimService.PerfQuerySpec[] { qSpec };
 
-                        // HostSystem takes the MOID from the entity itself, so an empty _moid from
-                        // -h can only match when it is compared again below. The moid == _moid
-                        // check therefore only lets an entity through when it is the requested
-                        // one.
+                        // HostSystem takes the MOID from the entity itself, so the moid == _moid
+                        // check only lets an entity through when it is the requested one.
                         if (!(entity is null))
                         {
                             if (entityType.Equals("HostSystem"))
@@ -582,9 +582,8 @@ namespace VMWareSensor25
 
                             try
                             {
-                                // _alarm is set to "ignore" during argument parsing unless -h is
-                                // given, and -a= is never stored. The disconnected and unknown
-                                // cases above force it to "error".
+                                // _alarm comes from -a=, else "warn" with -h and "ignore" otherwise.
+                                // The disconnected and unknown cases above force it to "error".
                                 switch (_alarm)
                                 {
                                     case "ignore": iExitCode = 0; sXmlSummary = "OK (" + state + ")"; break;
@@ -592,10 +591,9 @@ namespace VMWareSensor25
                                         iExitCode = 1; warnTag = "<warning>1</warning>" + Environment.NewLine;
                                         sXmlSummary = state;
                                         break;
-                                    // With "error" the state text becomes the error message. For
-                                    // the disconnected and unknown cases state is still "", so the
-                                    // message set earlier is replaced by an empty string.
-                                    case "error": sErrorMessage = state; iExitCode = 2; break;
+                                    // With "error" the state text becomes the error message; the
+                                    // disconnected and unknown cases keep the message set above.
+                                    case "error": if (state.Length > 0) sErrorMessage = state; iExitCode = 2; break;
                                 }
                             }
                             catch (ArgumentOutOfRangeException Oor)
@@ -841,9 +839,9 @@ namespace VMWareSensor25
         }
 
         /// <summary>
-        /// The "Warning States" channel receives errorCounter and "Alert States" receives
-        /// warnCounter. Alert gets the warning flag when there are warnings or when hardware status
-        /// is missing.
+        /// The "Warning States" channel receives warnCounter and "Alert States" receives
+        /// errorCounter. Warning gets the warning flag when there are warnings or when hardware
+        /// status is missing.
         /// </summary>
         private static string ConstructXMLHealthTree(int errorCounter, int warnCounter, int greenCounter, bool warning = false)
         {
@@ -860,14 +858,14 @@ namespace VMWareSensor25
                         "\t\t<channel>Warning States</channel>" + Environment.NewLine +
                         "\t\t<unit>Count</unit>" + Environment.NewLine +
                         "\t\t<float>0</float>" + Environment.NewLine +
-                        "\t\t<value>" + errorCounter + "</value>" + Environment.NewLine +
+                        "\t\t<value>" + warnCounter + "</value>" + Environment.NewLine +
+                        (warnCounter.Equals(0) && !warning ? "" : warnDummy) +
                         "\t</result>" + Environment.NewLine +
                         "\t<result>" + Environment.NewLine +
                         "\t\t<channel>Alert States</channel>" + Environment.NewLine +
                         "\t\t<unit>Count</unit>" + Environment.NewLine +
                         "\t\t<float>0</float>" + Environment.NewLine +
-                        "\t\t<value>" + warnCounter + "</value>" + Environment.NewLine +
-                        (warnCounter.Equals(0) && !warning ? "" : warnDummy) +
+                        "\t\t<value>" + errorCounter + "</value>" + Environment.NewLine +
                         "\t</result>" + Environment.NewLine;
 
             return channel;
@@ -1229,6 +1227,7 @@ namespace VMWareSensor25
 
             string warn = "warn";
             string ignore = "ignore";
+            string alarm = null;
 
             foreach (string st in str)
             {
@@ -1255,9 +1254,7 @@ namespace VMWareSensor25
                                           break;
                         case "-s=":       _url = st.Substring(3);           
                                           break;
-                        // The alarm value is parsed but discarded. _alarm is set by the -h rule
-                        // below.
-                        case "-a=":       string alarm = st.Substring(3); 
+                        case "-a=":       alarm = st.Substring(3); 
                                           break;
                         // A non-numeric -i= throws FormatException, which is not caught here, so
                         // the process ends without XML output.
@@ -1289,9 +1286,14 @@ namespace VMWareSensor25
                     ShowHelp();
                     Environment.Exit(1);
                 }
-                // This runs after every argument, so the result depends on the option that is set
-                // once all arguments have been read. -h means warn, anything else means ignore.
-                if(_option.Equals("-h"))
+                // This runs after every argument, so the result depends on the options that are
+                // set once all arguments have been read. -a= wins; else -h means warn, anything
+                // else means ignore.
+                if (alarm != null)
+                {
+                    _alarm = alarm;
+                }
+                else if(_option.Equals("-h"))
                 {
                     _alarm = warn;
                 }
