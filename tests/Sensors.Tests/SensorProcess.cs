@@ -27,7 +27,7 @@ public static class SensorProcess
         var error = process.StandardError.ReadToEndAsync();
         string output = process.StandardOutput.ReadToEnd();
         if (!process.WaitForExit(120_000)) { process.Kill(true); throw new TimeoutException(program); }
-        return new SensorResult(output.Trim() + error.Result, process.ExitCode);
+        return new SensorResult(output.Trim() + (error.Result == "" ? "" : "\n" + error.Result), process.ExitCode);
     }
 
     public static SensorResult Run(string program, params string[] args) => Run(program, null, args);
