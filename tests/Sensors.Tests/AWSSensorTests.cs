@@ -139,25 +139,26 @@ public class AWSSensorTests : IClassFixture<AwsStandIn>
     [Theory]
     [InlineData("-ak=key")]
     [InlineData("-ak=key", "-sk=secret", "-region=eu")]
-    public void HelpWindowThenVersionLine(params string[] args)
+    public async Task HelpWindowThenVersionLine(params string[] args)
     {
         int display = 50 + Random.Shared.Next(40);
         using var xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{display} -screen 0 1024x768x24") { RedirectStandardError = true })!;
         try
         {
-            Thread.Sleep(1000);
+            await Task.Delay(1000);
             var env = new Dictionary<string, string> { ["DISPLAY"] = ":" + display };
             var sensor = Task.Run(() => SensorProcess.Run("AWSSensor.exe", env, args));
             string window = "";
             for (int i = 0; i < 60 && window == ""; i++)
             {
-                Thread.Sleep(500);
+                await Task.Delay(500);
                 window = XDoTool(env, "search", "--name", "AWSSensor 2.5.0").Split('\n')[0];
             }
             Assert.Equal("AWSSensor 2.5.0 - Lordalix", XDoTool(env, "getwindowname", window));
             XDoTool(env, "windowfocus", "--sync", window);
             XDoTool(env, "key", "--window", window, "Return");
-            Assert.Equal((1, "AWSSensor 2.5.0 - Lordalix"), (sensor.Result.ExitCode, sensor.Result.Output.Split('\n')[0]));
+            var result = await sensor;
+            Assert.Equal((1, "AWSSensor 2.5.0 - Lordalix"), (result.ExitCode, result.Output.Split('\n')[0]));
         }
         finally { xvfb.Kill(); }
     }

@@ -79,6 +79,36 @@ public class XMLValueTests : IDisposable
     }
 
     [Fact]
+    public void RequestThroughAProxyWithADomainUser()
+    {
+        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var requests = new List<string>();
+        Task.Run(() =>
+        {
+            while (true)
+            {
+                using var client = listener.AcceptTcpClient();
+                var stream = client.GetStream();
+                var reader = new StreamReader(stream);
+                string head = "", line;
+                while ((line = reader.ReadLine()!) != "") head += line + "\n";
+                lock (requests) requests.Add(head);
+                string answer = head.Contains("Proxy-Authorization:")
+                    ? "HTTP/1.0 200 OK\r\nContent-Length: 15\r\n\r\n<r><v>5</v></r>"
+                    : "HTTP/1.0 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"p\"\r\nContent-Length: 0\r\n\r\n";
+                stream.Write(Encoding.ASCII.GetBytes(answer));
+            }
+        });
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var result = Run("-u=http://xml.invalid/doc.xml", "-n=v", $"-ps=http://127.0.0.1:{port}", "-pu=CORP\\monitor", "-pp=secret");
+        listener.Stop();
+        Assert.Equal("5:Node v holds value 5.", result.Output);
+        Assert.StartsWith("GET http://xml.invalid/doc.xml HTTP/1.", requests[0]);
+        Assert.Contains("Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("CORP\\monitor:secret")), requests.Last());
+    }
+
+    [Fact]
     public void AttributeValue()
     {
         Assert.Equal("a1:Node item id holds value a1.", Run("-f=" + File("a.xml", Doc), "-n=item id").Output);
