@@ -405,14 +405,14 @@ namespace CustomSensors
                     if (rv.value.Contains("E"))
                     {
                         double value;
-                        // Passing null as the format provider parses with the current culture, so
-                        // the decimal mark accepted here follows the machine settings.
-                        if (double.TryParse(rv.value,System.Globalization.NumberStyles.Any,null, out value))
+                        // AddValue has already made the dot the decimal mark, so the value is
+                        // parsed and written with the invariant culture, whatever the machine's.
+                        if (double.TryParse(rv.value,System.Globalization.NumberStyles.Any,System.Globalization.CultureInfo.InvariantCulture, out value))
                         {
                             // Rewriting through decimal expands the exponent form, e.g. 1.5E-05
                             // prints as 0.000015. The converted string is stored back into the
                             // channel, so the list is changed by writing it.
-                            rv.value = new decimal(value).ToString();
+                            rv.value = new decimal(value).ToString(System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
 

@@ -24,7 +24,10 @@ public class CustomSensorsTests
     [InlineData("1.5E-05;float", "<Float>1</Float><Value>0.000015</Value>")]
     public void ValueRules(string channel, string expected)
     {
+        // on a machine whose culture has a comma decimal mark, as on one with a dot
+        var german = new Dictionary<string, string> { ["LANG"] = "de_DE.UTF-8", ["LC_ALL"] = "de_DE.UTF-8" };
         Assert.Contains(expected, Run("A=" + channel).Output);
+        Assert.Contains(expected, SensorProcess.Run("CustomSensorsExample.exe", german, "A=" + channel).Output);
     }
 
     [Theory]
