@@ -2,13 +2,14 @@
 
 Usage: python3 stubs/moto/aws_standin.py [PORT]
 Starts moto (its server needs Debian's python3-flask-cors) on 127.0.0.1:PORT (default 5000),
-fills the account, makes an IAM user's access key, turns on moto's checks of keys and signatures,
-prints "ready -ak=<key> -sk=<secret>" and serves until it is stopped.
+fills the account and a minute of metric data, makes an IAM user's access key, turns on moto's
+checks of keys and signatures, prints "ready -ak=<key> -sk=<secret>" and serves until it is stopped.
 Point the sensor at it with AWS_ENDPOINT_URL=http://127.0.0.1:PORT and those keys.
 """
 import json
 import sys
 import time
+from datetime import datetime, timedelta, timezone
 
 sys.path.append("/usr/lib/python3/dist-packages")  # flask_cors from python3-flask-cors
 import boto3
@@ -26,6 +27,7 @@ def fill(endpoint):
                                               Monitoring={"Enabled": monitored})["Instances"][0]["InstanceId"]
     web, app, stopped, unmonitored = run(True), run(True), run(True), run(False)
     ec2.stop_instances(InstanceIds=[stopped])
+    ec2.run_instances(ImageId="ami-12c6146b", MinCount=2, MaxCount=2, Monitoring={"Enabled": True})  # one reservation
     volume = ec2.create_volume(AvailabilityZone="us-east-1a", Size=8)["VolumeId"]
     client("rds").create_db_instance(DBInstanceIdentifier="orders-db", DBInstanceClass="db.t3.micro", Engine="mysql",
                                      MasterUsername="admin", MasterUserPassword="standin123", AllocatedStorage=20)
@@ -47,18 +49,20 @@ def fill(endpoint):
 def metric_data(web, volume):
     return [("EC2", "InstanceId", web, [("CPUUtilization", 23.5, "Percent"), ("NetworkIn", 1048576, "Bytes")]),
             ("EBS", "VolumeId", volume, [("VolumeReadOps", 120, "Count"), ("VolumeQueueLength", 0.25, "Count")]),
-            ("RDS", "DBInstanceIdentifier", "orders-db", [("CPUUtilization", 12.25, "Percent"), ("DatabaseConnections", 4, "Count")]),
+            ("RDS", "DBInstanceIdentifier", "orders-db", [("CPUUtilization", 12.25, "Percent"), ("DatabaseConnections", 4, "Count"),
+                                                              ("ReadIOPS", 30, "Count/Second")]),
             ("SQS", "QueueName", "jobs", [("ApproximateNumberOfMessagesVisible", 7, "Count")]),
             ("SNS", "TopicName", "alerts", [("NumberOfMessagesPublished", 3, "Count"), ("PublishSize", 512, "Bytes")]),
             ("ELB", "LoadBalancerName", "web-lb", [("RequestCount", 250, "Count"), ("Latency", 0.042, "Seconds")]),
             ("ElastiCache", "CacheClusterId", "sessions", [("CPUUtilization", 5.5, "Percent"), ("CacheHits", 900, "Count")])]
 
 
-def put_metrics(cloudwatch, data):
+def put_metrics(cloudwatch, data, ago=0):
+    timestamp = datetime.now(timezone.utc) - timedelta(seconds=ago)
     for namespace, dimension, value, metrics in data:
         cloudwatch.put_metric_data(Namespace="AWS/" + namespace, MetricData=[
-            {"MetricName": name, "Dimensions": [{"Name": dimension, "Value": value}], "Value": figure, "Unit": unit}
-            for name, figure, unit in metrics])
+            {"MetricName": name, "Dimensions": [{"Name": dimension, "Value": value}], "Value": figure, "Unit": unit,
+             "Timestamp": timestamp} for name, figure, unit in metrics])
 
 
 if __name__ == "__main__":
@@ -69,7 +73,8 @@ if __name__ == "__main__":
     key, secret, data = fill(endpoint)
     cloudwatch = boto3.client("cloudwatch", endpoint_url=endpoint, region_name="us-east-1",
                               aws_access_key_id=key, aws_secret_access_key=secret)
-    put_metrics(cloudwatch, data)
+    for ago in (40, 20, 0):  # a minute of data points, as if it had run for a while
+        put_metrics(cloudwatch, data, ago)
     print("ready -ak=%s -sk=%s" % (key, secret), flush=True)
     while True:  # fresh data points, so that the default 60 s window always holds one
         time.sleep(20)

@@ -57,8 +57,11 @@ public class AWSSensorTests : IClassFixture<AwsStandIn>
         Assert.EndsWith("</metascan>\n</prtg>", result.Output);
         foreach (var instance in new[] { "RDS@orders-db", "ELB@web-lb", "SNS@alerts", "SQS@jobs", "EC@sessions" })
             Assert.Contains($"<instance><id>{instance}</id><service>{instance.Split('@')[0]}</service><name>{instance.Split('@')[1]}</name></instance>", result.Output);
-        Assert.Equal(4, Discover("EC2").Count);
         Assert.NotEmpty(Discover("EBS"));
+        // the last two instances were launched in one reservation
+        var instances = Discover("EC2");
+        Assert.Equal(6, instances.Count);
+        Assert.Equal(7, Regex.Matches(_aws.Run("-id=" + instances[5]).Output, "<result>").Count);
     }
 
     [Theory]
@@ -74,6 +77,13 @@ public class AWSSensorTests : IClassFixture<AwsStandIn>
         Assert.Contains(Channel(channel, unit, value), result.Output);
         Assert.Contains($"<Channel>{otherChannel}</Channel>", result.Output);
         Assert.Equal(channels, Regex.Matches(result.Output, "<result>").Count);
+    }
+
+    [Fact]
+    public void DatabaseRatesAreAveragedOverTheWindow()
+    {
+        // three or more data points of 30 per second lie in the window
+        Assert.Contains(Channel("ReadIOPS", "Custom:Count/Second", "30"), _aws.Run("-id=RDS@orders-db", "-frequency=600").Output);
     }
 
     [Fact]

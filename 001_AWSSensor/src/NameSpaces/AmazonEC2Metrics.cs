@@ -36,13 +36,13 @@ namespace AWS_Sensor.NameSpaces
         {
             SeviceReqAndRes(sAWSAccessKey, sAWSSecretKey);
             List<string> asInstances = new List<string>();
-            // Only the first instance of each reservation is listed, so other instances launched
-            // in the same reservation are never offered.
+            // Every instance of each reservation is listed, also those launched together.
             foreach (Reservation rsv in ec2Response.DescribeInstancesResult.Reservation)
             {
                 // The "EC2@" prefix is only for the listing; DisplayEC2MetricValue compares sID
                 // against the bare instance ID.
-                asInstances.Add("EC2@" + rsv.RunningInstance[0].InstanceId);
+                foreach (RunningInstance instance in rsv.RunningInstance)
+                    asInstances.Add("EC2@" + instance.InstanceId);
             }
             return asInstances;
         }
@@ -125,13 +125,15 @@ namespace AWS_Sensor.NameSpaces
         #region Validate InstanceName
          private bool ValidateInstanceName(string sInstanceID)
         {
-            // Matches only the first instance of each reservation, the same rule GetInstanceIDs
-            // uses.
+            // Matches every instance of each reservation, the same rule GetInstanceIDs uses.
             for (int i = 0; i < ec2Response.DescribeInstancesResult.Reservation.Count; i++)
             {
-                if (sInstanceID.Equals(ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].InstanceId))
+                for (int j = 0; j < ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance.Count; j++)
                 {
-                    return true;
+                    if (sInstanceID.Equals(ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].InstanceId))
+                    {
+                        return true;
+                    }
                 }
             }
             return false;
@@ -143,27 +145,28 @@ namespace AWS_Sensor.NameSpaces
         private string CheckState(string sInstanceID)
         {
             for (int i = 0; i < ec2Response.DescribeInstancesResult.Reservation.Count; i++)
+            for (int j = 0; j < ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance.Count; j++)
             {
-                if (sInstanceID.Equals(ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].InstanceId))
+                if (sInstanceID.Equals(ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].InstanceId))
                 {
                     // The low byte of the state code holds the state; 16 is running, so a code
                     // such as 272 (256 + 16) also counts as running.
-                    if (ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].InstanceState.Code % 256 == 16)
+                    if (ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].InstanceState.Code % 256 == 16)
                     {
                         // Only the exact lowercase "enabled" passes; any other value is shown to
                         // the user.
-                        if (ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].Monitoring.MonitoringState == "enabled")
+                        if (ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].Monitoring.MonitoringState == "enabled")
                         {
                             return string.Empty;
                         }
                         else
                         {
-                            return "Monitoring is not enabled. Monitoringstate is " + ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].Monitoring.MonitoringState;
+                            return "Monitoring is not enabled. Monitoringstate is " + ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].Monitoring.MonitoringState;
                         }
                     }
                     else
                     {
-                        return "Instance is not running. Instancestate is " + ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].InstanceState.Code + ": " + ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[0].InstanceState.Name;
+                        return "Instance is not running. Instancestate is " + ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].InstanceState.Code + ": " + ec2Response.DescribeInstancesResult.Reservation[i].RunningInstance[j].InstanceState.Name;
                     }
                 }
             }

@@ -117,20 +117,20 @@ namespace AWS_Sensor.NameSpaces
             if (ValidateInstanceName(sID))
             {
 
-                // Levels such as CPU, memory and latency use Average; IOPS and throughput use Sum
-                // over the period.
+                // Levels such as CPU, memory and latency use Average; IOPS and throughput are
+                // per-second rates, so they use Average over the period as well.
                 List<ACRequest> lACRequest = new List<ACRequest>()
                 {
                     new ACRequest("CPUUtilization",eStatistics.Average),
                     new ACRequest("DatabaseConnections",eStatistics.Average),
                     new ACRequest("FreeableMemory",eStatistics.Average),
                     new ACRequest("FreeStorageSpace",eStatistics.Average),
-                    new ACRequest("ReadIOPS",eStatistics.Sum),
-                    new ACRequest("WriteIOPS",eStatistics.Sum),                                                            
+                    new ACRequest("ReadIOPS",eStatistics.Average),
+                    new ACRequest("WriteIOPS",eStatistics.Average),                                                            
                     new ACRequest("ReadLatency",eStatistics.Average),
                     new ACRequest("WriteLatency",eStatistics.Average),
-                    new ACRequest("ReadThroughput",eStatistics.Sum),
-                    new ACRequest("WriteThroughput",eStatistics.Sum),
+                    new ACRequest("ReadThroughput",eStatistics.Average),
+                    new ACRequest("WriteThroughput",eStatistics.Average),
                     new ACRequest("SwapUsage",eStatistics.Average)
                 }; 
 
