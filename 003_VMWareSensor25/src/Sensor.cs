@@ -767,6 +767,7 @@ namespace VMWareSensor25
                     value = data;
                     break;
                 case "watt":
+                    isCustom = true;
                     newUnit = unit;
                     value = data;
                     break;
@@ -1256,8 +1257,7 @@ namespace VMWareSensor25
                                           break;
                         case "-a=":       alarm = st.Substring(3); 
                                           break;
-                        // A non-numeric -i= throws FormatException, which is not caught here, so
-                        // the process ends without XML output.
+                        // A non-numeric -i= throws FormatException, which ends in an error result below.
                         case "-i=":       _interval = Convert.ToInt32(st.Substring(3)); 
                                           break;
                         case "-l=":       _VMorHost = st.Substring(3);
@@ -1285,6 +1285,12 @@ namespace VMWareSensor25
                 {
                     ShowHelp();
                     Environment.Exit(1);
+                }
+                catch (FormatException fEx)
+                {
+                    iExitCode = 2;
+                    sErrorMessage = fEx.Message;
+                    PrintOutput(iExitCode);
                 }
                 // This runs after every argument, so the result depends on the options that are
                 // set once all arguments have been read. -a= wins; else -h means warn, anything
@@ -1375,8 +1381,8 @@ namespace VMWareSensor25
 
         /// <summary>
         /// Returns an array with one slot per requested property, in request order. A slot stays
-        /// null when the property is absent. Any failure returns null, and callers that index [0]
-        /// then throw.
+        /// null when the property is absent. A failure is thrown on to the caller with its own
+        /// message.
         /// </summary>
         public static Object[] getProperties(VMWare.VimService.ManagedObjectReference moRef, string[] properties)
         {
@@ -1433,7 +1439,7 @@ namespace VMWareSensor25
             }
             catch (Exception ex)
             {
-                return ret;
+                throw;
             }
             return ret;
         }
@@ -1753,7 +1759,7 @@ namespace VMWareSensor25
                         if (entity != null)
                         {
                             vClist.Add("<result>" + Environment.NewLine +
-                                                "<name>" + name + "</name>" + Environment.NewLine +
+                                                "<name>" + System.Security.SecurityElement.Escape(name) + "</name>" + Environment.NewLine +
                                                 "<id>" + entity.Value + "</id>" + Environment.NewLine +
                                                 "</result>" + Environment.NewLine
                                       );

@@ -38,6 +38,13 @@ public class VMWareSensorTests : IDisposable
     }
 
     [Fact]
+    public void ListedNamesAreEscaped()
+    {
+        var result = Run(s => s.Replace("name=\"web01\"", "name=\"web &amp; db &lt;01&gt;\""), "-l=vm");
+        Assert.Contains("<name>web &amp; db &lt;01&gt;</name>", result.Output);
+    }
+
+    [Fact]
     public void VmChannelsWithTranslatedUnits()
     {
         var result = Run("-m=vm-21");
@@ -92,7 +99,7 @@ public class VMWareSensorTests : IDisposable
         var result = Run("-m=host-10");
         Assert.Equal(0, result.ExitCode);
         Assert.Contains("<value>25</value>", Channel(result.Output, "CPU usage"));
-        Assert.Equal("<channel>Power</channel><unit>watt</unit><float>0</float><value>180</value>", Channel(result.Output, "Power"));
+        Assert.Equal("<channel>Power</channel><unit>Custom</unit><CustomUnit>watt</CustomUnit><float>0</float><value>180</value>", Channel(result.Output, "Power"));
     }
 
     [Fact]
