@@ -254,14 +254,21 @@ namespace XMLValue
 
             string sNamespace = "";
 
-            // first remove namespace declarations from the document if needed
+            // first remove namespace declarations from the document if needed: only from the start
+            // tag of the document element, and prefix declarations stay for the names that use them
             if (_removeNamespaces && doc.DocumentElement.Attributes.Count > 0)
             {
                 string sDoc = doc.InnerXml;
+                string sRoot = doc.DocumentElement.OuterXml;
+                string sTag = sRoot.Substring(0, sRoot.IndexOf('>'));
+                string sNewTag = sTag;
 
                     foreach (System.Xml.XmlAttribute attr in doc.DocumentElement.Attributes)
-                        sDoc = sDoc.Replace(attr.Name + "=" + "\"" + attr.Value + "\"", "");
+                        if (attr.Prefix != "xmlns")
+                            sNewTag = sNewTag.Replace(" " + attr.OuterXml, "");
 
+                    int tagStart = sDoc.IndexOf(sTag);
+                    sDoc = sDoc.Substring(0, tagStart) + sNewTag + sDoc.Substring(tagStart + sTag.Length);
                     doc.XmlResolver = null;
                     doc.LoadXml(sDoc);
             }
@@ -275,9 +282,14 @@ namespace XMLValue
                 nsmgr.AddNamespace(n.Prefix, n.GetNamespaceOfPrefix(n.Prefix));
             }
 
+            // and every prefix declared on it, for node names given with their prefix
+            foreach (System.Xml.XmlAttribute attr in n.Attributes)
+                if (attr.Prefix == "xmlns")
+                    nsmgr.AddNamespace(attr.LocalName, attr.Value);
+
             if ((object)doc.DocumentElement.NamespaceURI != "")
             {
-                sNamespace =Conversions.ToString( doc.DocumentElement.GetNamespaceOfPrefix(doc.DocumentElement.NamespaceURI));
+                sNamespace =Conversions.ToString( doc.DocumentElement.GetPrefixOfNamespace(doc.DocumentElement.NamespaceURI));
                 if (Operators.CompareString(sNamespace, "", false) == 0)
                 {
                     sNamespace = "foo";
@@ -290,8 +302,9 @@ namespace XMLValue
             // work around for declaring default namespaces
             // replaces //name 
             // with     //namespace:name
+            // a name with its own prefix stays as it is
             var names = _nodeName.Split(' ');
-            if ((object)sNamespace != "")
+            if ((object)sNamespace != "" && !names[0].Contains(":"))
             {
                 names[0] = "//" + sNamespace + ":" + names[0].Substring(2);
             }
@@ -337,7 +350,8 @@ namespace XMLValue
                 }
                 else if (names.Length == 2)
                 {
-                    ExitToPRTG(false, false, node.Attributes.GetNamedItem(names[1]).Value.Trim());
+                    var attribute = node.Attributes.GetNamedItem(names[1]);
+                    ExitToPRTG(attribute is null, false, attribute is null ? "" : attribute.Value.Trim());
                 }
                 else
                 {
@@ -409,7 +423,7 @@ namespace XMLValue
                 help.Add("-t=    Optional the number of seconds to wait for a responce from the server (default = 15 sec).");
                 help.Add("-un=   Optional username to authenticate the http connection.");
                 help.Add("-pw=   Optional password to authenticate the http connection.");
-                help.Add("-ssl3  Optional switch to force a ssl3 connection.");
+                help.Add("-ssl3  Optional switch to allow a ssl3 connection.");
                 help.Add("-nct   Optional switch to omit the content type header in the http request.");
                 help.Add("-c     Optional switch to count the number of occurrences of the xml node.");
                 help.Add("-cc    Optional switch to count the number of childnodes of the xml node.");

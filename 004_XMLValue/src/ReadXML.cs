@@ -56,7 +56,8 @@ namespace XMLValue
             _ProxyServer = proxyServer;
             _ProxyPassword = proxyPassword;
             _ProxyUser = proxyUser;
-            var myThread = new System.Threading.Thread(GetXmlDocFromStream);
+            // the request runs on its own copy of these settings, so a later call can't change them
+            var myThread = new System.Threading.Thread(((ReadXML)MemberwiseClone()).GetXmlDocFromStream);
             myThread.Start();
         }
         private void GetXmlDocFromStream()
@@ -68,9 +69,11 @@ namespace XMLValue
             AllowUnsafeHeaderParsing();
             System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidateCertificate;
 
+            // SSL 3.0 is allowed beside the default protocols for this request only
+            var protocol = System.Net.ServicePointManager.SecurityProtocol;
             if (_ssl3)
             {
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3;
+                System.Net.ServicePointManager.SecurityProtocol = protocol | System.Net.SecurityProtocolType.Ssl3;
             }
             try
             {
@@ -177,6 +180,10 @@ namespace XMLValue
             {
                 var wrk = WebResultEvent;
                 wrk?.Invoke(null, ex);
+            }
+            finally
+            {
+                System.Net.ServicePointManager.SecurityProtocol = protocol;
             }
         }
         private void AllowUnsafeHeaderParsing()

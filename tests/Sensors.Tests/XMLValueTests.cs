@@ -134,6 +134,18 @@ public class XMLValueTests : IDisposable
     }
 
     [Fact]
+    public void PrefixedNamesWithAndWithoutRemovingNamespaces()
+    {
+        string path = File("pfx.xml", "<?xml version=\"1.0\"?><feed xmlns=\"urn:atom\" xmlns:a=\"urn:a\" version=\"1.0\">"
+                                      + "<title>News</title><a:item version=\"1.0\">5</a:item></feed>");
+        Assert.Equal("News:Node title holds value News.", Run("-f=" + path, "-n=title", "-rn").Output);
+        Assert.Equal("1.0:Node a.item version holds value 1.0.", Run("-f=" + path, "-n=a:item version", "-rn").Output);
+        Assert.Equal("5:Node a.item holds value 5.", Run("-f=" + path, "-n=a:item").Output);
+        string prefixedRoot = File("a.xml", "<a:feed xmlns:a=\"urn:a\"><a:title>News</a:title></a:feed>");
+        Assert.Equal("News:Node a.title holds value News.", Run("-f=" + prefixedRoot, "-n=a:title").Output);
+    }
+
+    [Fact]
     public void RemovedCharactersCustomMessageAndSeparatorsInTheValue()
     {
         string path = File("a.xml", Doc);
