@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Windows.Forms;
 using Amazon;
 using AWS_Sensor;
 using AWS_Sensor.NameSpaces;
@@ -269,7 +270,7 @@ namespace AWS_Sensor
             string sMessage = string.Format("{0} {1}.{2}.{3} - Lordalix", fileVersion.FileDescription,
                                             fileVersion.ProductMajorPart,
                                             fileVersion.ProductMinorPart, fileVersion.ProductBuildPart);
-            MessageBox.ShowBox(sHelpText, sMessage);
+            MessageBox.Show(sHelpText, sMessage);
             Console.WriteLine(sMessage);
             // Always exits with code 1, so every caller of ShowHelp terminates here and code after
             // the call does not run.
