@@ -133,8 +133,8 @@ namespace AWS_Sensor
                 AmazonELBMetrics AmazonELBMetrics = new AmazonELBMetrics();
                 lsInstanceIDs.AddRange(AmazonELBMetrics.GetInstanceIDs(sAWSAccessKey, sAWSSecretKey));
 
-                AmazonEBSMetrics AmazonESBMetrics = new AmazonEBSMetrics();
-                lsInstanceIDs.AddRange(AmazonESBMetrics.GetInstanceIDs(sAWSAccessKey, sAWSSecretKey));
+                AmazonEBSMetrics AmazonEBSMetrics = new AmazonEBSMetrics();
+                lsInstanceIDs.AddRange(AmazonEBSMetrics.GetInstanceIDs(sAWSAccessKey, sAWSSecretKey));
 
                 AmazonSNSMetrics AmazonSNSMetrics = new AmazonSNSMetrics();
                 lsInstanceIDs.AddRange(AmazonSNSMetrics.GetInstanceIDs(sAWSAccessKey, sAWSSecretKey));
@@ -197,7 +197,7 @@ namespace AWS_Sensor
                     case "RDS":
                         AmazonRDSMetrics AmazonRDSMetrics;
                         AmazonRDSMetrics = new AmazonRDSMetrics();
-                        AmazonRDSMetrics.DisplayEC2MetricValue(sAWSAccessKey, sAWSSecretKey, sInstanceID, frequency);
+                        AmazonRDSMetrics.DisplayRDSMetricValue(sAWSAccessKey, sAWSSecretKey, sInstanceID, frequency);
                         break;
                     case "ELB":
                         AmazonELBMetrics AmazonELBMetrics;
@@ -207,7 +207,7 @@ namespace AWS_Sensor
                     case "EBS":
                         AmazonEBSMetrics AmazonEBSMetrics;
                         AmazonEBSMetrics = new AmazonEBSMetrics();
-                        AmazonEBSMetrics.DisplayESBMetricValue(sAWSAccessKey, sAWSSecretKey, sInstanceID, frequency);
+                        AmazonEBSMetrics.DisplayEBSMetricValue(sAWSAccessKey, sAWSSecretKey, sInstanceID, frequency);
                         break;
                     case "SNS":
                         AmazonSNSMetrics AmazonSNSMetrics;

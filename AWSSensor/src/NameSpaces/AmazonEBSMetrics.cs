@@ -94,7 +94,7 @@ namespace AWS_Sensor.NameSpaces
         /// <param name="sAWSSecretKey">Secret Key to connect to the Amazon Web Services.</param>
         /// <param name="sID">VolumeID</param>
         /// <param name="frequency">Frequency</param>
-        public void DisplayESBMetricValue(string sAWSAccessKey, string sAWSSecretKey, string sID, int frequency)
+        public void DisplayEBSMetricValue(string sAWSAccessKey, string sAWSSecretKey, string sID, int frequency)
         {
             SeviceReqAndRes(sAWSAccessKey, sAWSSecretKey);
             // Validation only reads the response set just above, so no second call to AWS is made.

@@ -73,11 +73,11 @@ namespace AWS_Sensor.NameSpaces
 
 
             List<string> lsInstanceIDs = new List<string>();
-            foreach (DBInstance sDBIdentifier in dbInstanceResponse.DescribeDBInstancesResult.DBInstances)
+            foreach (DBInstance dbInstance in dbInstanceResponse.DescribeDBInstancesResult.DBInstances)
             {
                 // The "RDS@" prefix is what the entry point matches to route a later query back to
                 // this class.
-                lsInstanceIDs.Add("RDS@" + sDBIdentifier.DBInstanceIdentifier);
+                lsInstanceIDs.Add("RDS@" + dbInstance.DBInstanceIdentifier);
             }
 
             return lsInstanceIDs;
@@ -110,7 +110,7 @@ namespace AWS_Sensor.NameSpaces
         /// <param name="sAWSSecretKey">Secret Key to connect to the Amazon Web Services.</param>
         /// <param name="sID">Instance id</param>
         /// <param name="frequency">Frequency</param>
-        public void DisplayEC2MetricValue(string sAWSAccessKey, string sAWSSecretKey, string sID, int frequency)
+        public void DisplayRDSMetricValue(string sAWSAccessKey, string sAWSSecretKey, string sID, int frequency)
         {
             SeviceReqAndRes(sAWSAccessKey, sAWSSecretKey);
 

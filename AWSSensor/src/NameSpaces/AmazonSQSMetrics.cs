@@ -81,11 +81,10 @@ namespace AWS_Sensor.NameSpaces
             SeviceReqAndRes(sAWSAccessKey, sAWSSecretKey);
 
             List<string> lsInstanceIDs = new List<string>();
-            foreach (string sTopicArn in sqsResponse.ListQueuesResult.QueueUrl)
+            foreach (string sQueueUrl in sqsResponse.ListQueuesResult.QueueUrl)
             {
-                // A queue URL ends with the queue name, so the text after the last '/' is taken;
-                // the loop variable name is kept as is.
-                lsInstanceIDs.Add("SQS@" + sTopicArn.Substring(sTopicArn.LastIndexOf("/") + 1));
+                // A queue URL ends with the queue name, so the text after the last '/' is taken.
+                lsInstanceIDs.Add("SQS@" + sQueueUrl.Substring(sQueueUrl.LastIndexOf("/") + 1));
             }
             return lsInstanceIDs;
 
