@@ -59,7 +59,7 @@ namespace XMLValue
 
             foreach (var arg in CommandLine)
             {
-                string larg =Conversions.ToString( arg.ToLower());
+                string larg = arg.ToLower();
                 if (Operators.CompareString(larg, "-c", false) == 0)
                 {
                     _count = true;
@@ -90,7 +90,7 @@ namespace XMLValue
                 {
                     if (arg.Length > 3)
                     {
-                        string s3 =Conversions.ToString(arg.ToLower().Substring(0, 3));
+                        string s3 = arg.ToLower().Substring(0, 3);
                         if (Operators.CompareString(s3, "-u:", false) == 0 || Operators.CompareString(s3, "-u=", false) == 0)
                         {
                             _url = arg.Substring(3);
@@ -115,7 +115,7 @@ namespace XMLValue
 
                     if (arg.Length > 4)
                     {
-                        string s4 = Conversions.ToString(arg.ToLower().Substring(0, 4));
+                        string s4 = arg.ToLower().Substring(0, 4);
                         if (Operators.CompareString(s4, "-ps:", false) == 0 || Operators.CompareString(s4, "-ps=", false) == 0)
                         {
                             _ProxyServer = arg.Substring(4);
@@ -188,7 +188,7 @@ namespace XMLValue
         private static void GetXMLDoc()
         {
             // read xml file and give result back
-            if (_xmlFile is not null && (object)_xmlFile != "")
+            if (_xmlFile is not null && _xmlFile != "")
             {
                 var doc = new System.Xml.XmlDocument();
                 doc.XmlResolver = null;
@@ -277,7 +277,7 @@ namespace XMLValue
             var nsmgr = new System.Xml.XmlNamespaceManager(doc.NameTable);
 
             var n = doc.DocumentElement;
-            if ((object)n.Prefix != "")
+            if (n.Prefix != "")
             {
                 nsmgr.AddNamespace(n.Prefix, n.GetNamespaceOfPrefix(n.Prefix));
             }
@@ -287,9 +287,9 @@ namespace XMLValue
                 if (attr.Prefix == "xmlns")
                     nsmgr.AddNamespace(attr.LocalName, attr.Value);
 
-            if ((object)doc.DocumentElement.NamespaceURI != "")
+            if (doc.DocumentElement.NamespaceURI != "")
             {
-                sNamespace =Conversions.ToString( doc.DocumentElement.GetPrefixOfNamespace(doc.DocumentElement.NamespaceURI));
+                sNamespace = doc.DocumentElement.GetPrefixOfNamespace(doc.DocumentElement.NamespaceURI);
                 if (Operators.CompareString(sNamespace, "", false) == 0)
                 {
                     sNamespace = "foo";
@@ -304,7 +304,7 @@ namespace XMLValue
             // with     //namespace:name
             // a name with its own prefix stays as it is
             var names = _nodeName.Split(' ');
-            if ((object)sNamespace != "" && !names[0].Contains(":"))
+            if (sNamespace != "" && !names[0].Contains(":"))
             {
                 names[0] = "//" + sNamespace + ":" + names[0].Substring(2);
             }
@@ -382,7 +382,7 @@ namespace XMLValue
             Console.ForegroundColor = System.ConsoleColor.Green;
 
             // Special custom message is set.
-            if ((object)_customMessage != "")
+            if (_customMessage != "")
             {
                 Console.WriteLine(string.Format("{0}:{1}", value, _customMessage.Replace("%1", value)));
             }

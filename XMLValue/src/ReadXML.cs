@@ -120,7 +120,7 @@ namespace XMLValue
                 wReq.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 5.1; en-US) AppleWebKit/530.5 (KHTML, like Gecko) Chrome/2.0.172.30 Safari/530.5";
                 wReq.CachePolicy = cache;
 
-                var wRes =(System.Net.WebResponse)wReq.GetResponse();
+                var wRes = wReq.GetResponse();
                 using (wRes)
                 {
                     var ms = new MemoryStream();
@@ -173,13 +173,11 @@ namespace XMLValue
                         tr.Close();
                     }
                 }
-                var wrk = WebResultEvent;
-                wrk?.Invoke(doc, null);
+                WebResultEvent?.Invoke(doc, null);
             }
             catch (Exception ex)
             {
-                var wrk = WebResultEvent;
-                wrk?.Invoke(null, ex);
+                WebResultEvent?.Invoke(null, ex);
             }
             finally
             {
