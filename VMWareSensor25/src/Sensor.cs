@@ -331,8 +331,7 @@ namespace VMWareSensor25
                                     processHealthState(qSpec);
                                 else
                                 {
-                                    VMWare.VimService.PerfEntityMetricBase[] vals = null;
-                                    vals = _service.QueryPerf(svcRef, qSpecs);
+                                    VMWare.VimService.PerfEntityMetricBase[] vals = _service.QueryPerf(svcRef, qSpecs);
                                     if (vals != null && vals.Length > 0)
                                     {
                                         for (int j = 0; j < vals.Length; j++)
@@ -354,10 +353,10 @@ namespace VMWareSensor25
 
                                                         for (int v = 0; v < longs.Length; ++v)
                                                         {
-                                                            VMWare.VimService.PerfMetricId id = ((VMWare.VimService.PerfMetricSeries)val).id;
+                                                            VMWare.VimService.PerfMetricId id = val.id;
                                                             string instance = id.instance;
                                                             string value = longs[v].ToString();
-                                                            counterid = ((VMWare.VimService.PerfMetricSeries)val).id.counterId;
+                                                            counterid = val.id.counterId;
                                                             // For each registered counter only the first series
                                                             // with a matching id is used. Later instances of the
                                                             // same counter are skipped by the two breaks.
@@ -1409,9 +1408,7 @@ namespace VMWareSensor25
 
                 VMWare.VimService.ServiceContent sic = _service.RetrieveServiceContent(svcRef);
 
-                VMWare.VimService.ObjectContent[] objcontent = new VMWare.VimService.ObjectContent[20];
-
-                objcontent = _service.RetrieveProperties(sic.propertyCollector, new VMWare.VimService.PropertyFilterSpec[] { pfSpec });
+                VMWare.VimService.ObjectContent[] objcontent = _service.RetrieveProperties(sic.propertyCollector, new VMWare.VimService.PropertyFilterSpec[] { pfSpec });
                 ret = new object[properties.Length];
 
                 if (objcontent != null)
